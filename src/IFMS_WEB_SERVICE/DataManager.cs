@@ -1,0 +1,9 @@
+namespace IFMS_WEB_SERVICE
+{
+    public class DataManager
+    {
+        public DataManager()
+        {
+        }
+    }
+}
