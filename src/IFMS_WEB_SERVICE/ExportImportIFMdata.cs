@@ -23,6 +23,12 @@ namespace IFMS_WEB_SERVICE
             dataObject.ExportToXml(_userName,password); 
         }
 
+        [WebMethod]
+        public void ImportData(string _userName, string password)
+        {
+            dataObject.ImportXML(_userName, password);
+        }
+
 
         #region Component Designer generated code
 

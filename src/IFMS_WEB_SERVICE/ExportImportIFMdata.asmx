@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="ExportImportIFMdata.cs" Class="IFMS_WEB_SERVICE.ExportImportIFMdata" %>
