@@ -3,18 +3,15 @@ using System.Web.Services;
 
 public static class GlobalVariables
 {
-    private static string curr_User_Name;
-    private static string curr_User_Password;
-
     public static string User_Name
     {
         get
         {
-            return curr_User_Name;
+            return (string)HttpContext.Current.Session["User_Name"];
         }
         set
         {
-            curr_User_Name = value;
+            HttpContext.Current.Session["User_Name"] = value;
         }
     }
 
@@ -22,11 +19,11 @@ public static class GlobalVariables
     {
         get
         {
-            return curr_User_Password;
+            return (string)HttpContext.Current.Session["User_Password"];
         }
         set
         {
-            curr_User_Password = value;
+            HttpContext.Current.Session["User_Password"] = value;
         }
     }
 

@@ -17,7 +17,7 @@ namespace IFMS_WEB_SERVICE
 
         private System.ComponentModel.IContainer components = null;
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public void ExportData( string _userName, string password)
         {
             dataObject.ExportToXml(_userName,password); 
