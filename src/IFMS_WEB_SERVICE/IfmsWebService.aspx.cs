@@ -5,10 +5,6 @@ using System.Web;
 using System.Web.Services;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
-
-using System.Configuration;
-using System.Web;
-using System.Web.UI;
 using System.Data.SqlClient;
 using System.IO;
 using System.Xml;
