@@ -54,8 +54,7 @@ namespace IFMS_WEB_SERVICE
                                 doc.Load(xmlrdr);
                             }
                             
-                              DateTime currDate = new DateTime();
-                              currDate = DateTime.Now;
+                              DateTime currDate = DateTime.Now;
                               string ImportFile = currDate.ToString("yyyyMMdd_hhmmtt") + "_" + "BudgetUploadFile.xml";
 
                               // Create File from ASPX page
